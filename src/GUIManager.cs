@@ -1445,6 +1445,7 @@ public class GUIManager: MonoBehaviour {
 	}
 	
 	public void ShareMessage(string message) {
+		OpenWebPage("https://twitter.com/intent/tweet?text=" + EscapeURLExtra(message));
 	}
 	#endregion
 	

@@ -104,7 +104,7 @@ public class OctagonManager : MonoBehaviour
 
 	void Start()
 	{
-		
+		batch.Init ();
 	}
 
 	void Update()

@@ -192,11 +192,29 @@ public class OctagonPart : MonoBehaviour
 	public void SetAsOctagonPart()
 	{
 		isObstacle = false;
+
+		if (octagonPartMesh == null) {
+			octagonPartMesh = CreateOctagonPartMesh ();
+		}
+
+		GetComponent<MeshFilter> ().sharedMesh = octagonPartMesh;
+		renderer.material = OctagonManager.Instance.octagonMaterial;
 	}
 
 	public void SetAsObstacle(ObstacleJoinType joinType)
 	{
 		isObstacle = true;
+
+		if (obstacleMesh == null) {
+			obstacleMesh = new Mesh[4];
+		}
+
+		if (obstacleMesh [(int)joinType] == null) {
+			obstacleMesh [(int)joinType] = CreateObstacleMesh (joinType);
+		}
+
+		GetComponent<MeshFilter> ().sharedMesh = obstacleMesh [(int)joinType];
+		renderer.material = OctagonManager.Instance.obstacleMaterial;
 	}
 
 	public Vector2 GetPivot()

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LensManager : MonoBehaviour
+{
+	public ParticleSystem backgroundLensParticleSystem, fountainLensParticleSystem;
+}
