@@ -389,7 +389,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Min(float a, float b) { return Math.Min(a, b); }
-		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static float Abs(float f) { return Math.Abs(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
@@ -488,7 +487,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get { return 0.02f; } }
-		public static float fixedDeltaTime { get { return 0.02f; } }
 		public static float time { get; internal set; }
 		public static float timeSinceLevelLoad { get { return time; } }
 	}
