@@ -223,6 +223,8 @@ public class GUIManager: MonoBehaviour {
 
 		currentScreen = mainMenuScreen;
         mouseDownScreen = mainMenuScreen;
+		// The main-menu wheel starts on the saved mode's slot, so its first step keeps that mode.
+		octagonAngle = octagonManager.IsEndlessMode() ? 180 : 0;
 
 		player.enabled = false;
 		player.HideGameplayObjects();
