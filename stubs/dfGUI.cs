@@ -17,7 +17,7 @@ public class dfPanel : dfControl { }
 
 public class dfButton : dfControl
 {
-	public enum ButtonState { Default, Focus, Hover, Pressed, Disabled }
+	public enum ButtonState { Default, Pressed }
 
 	public string Text { get; set; } = string.Empty;
 	public string BackgroundSprite { get; set; }
