@@ -161,10 +161,14 @@ namespace UnityEngine
 			running = true;
 		}
 
+		static bool Live(Behaviour behaviour)
+		{
+			return behaviour.enabled && !behaviour.destroyed && behaviour.gameObject.activeSelf;
+		}
+
 		static List<Behaviour> Behaviours(bool live = false)
 		{
-			return objects.Where(o => !live || o.activeSelf).SelectMany(o => o.components.OfType<Behaviour>())
-				.Where(b => !live || (b.enabled && !b.destroyed && b.gameObject.activeSelf)).ToList();
+			return objects.SelectMany(o => o.components.OfType<Behaviour>()).Where(b => !live || Live(b)).ToList();
 		}
 
 		public static void Frame()
@@ -175,7 +179,7 @@ namespace UnityEngine
 			}
 			foreach (string message in new[] { "FixedUpdate", "Update" })
 				foreach (Behaviour behaviour in Behaviours(true))
-					if (behaviour.enabled && !behaviour.destroyed && behaviour.gameObject.activeSelf)
+					if (Live(behaviour))
 						Send(behaviour, message, true);
 			Input.EndFrame();
 			Time.time += Time.deltaTime;
