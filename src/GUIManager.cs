@@ -298,10 +298,10 @@ public class GUIManager: MonoBehaviour {
 		// guiScreenPosToCameraPos.
 		gameScore.transform.position = guiScreenPosToCameraPos(new Vector3(45, 45, 10));
 
-        // This is anchored to the right edge. The reference width is aspect * 640, so aspect * 320
-        // - 245 places the x position 245 units left of the screen's horizontal centre.
+        // This is anchored to the right edge. The reference width is aspect * 640, so aspect * 640
+        // - 245 places the x position 245 units left of the screen's right edge.
         startGameScreenMiniOctagons.transform.position = guiScreenPosToCameraPos(new Vector3(
-            ((float)Screen.width) / Screen.height * 320 - 245,
+            ((float)Screen.width) / Screen.height * 640 - 245,
             504, 10));
 
         creditsScreenMiniOctagons.transform.position = guiScreenPosToCameraPos(new Vector3(81, 76, 10));

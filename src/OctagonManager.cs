@@ -143,9 +143,9 @@ public class OctagonManager : MonoBehaviour
 
 	public void PlayServicesLoadCloudDataForKeySucceeded( int key, string data )
 	{
-		// The cloud value must be a decimal integer string; a null string converts to 0, while any
-		// other non-numeric text throws here and nothing is merged.
-		int dataValue = System.Convert.ToInt32 (data);
+		// The cloud value must be a decimal integer string; no stored value (null) counts as no
+		// finished level, while any other non-numeric text throws here and nothing is merged.
+		int dataValue = data == null ? -1 : System.Convert.ToInt32 (data);
 
 		// The higher of cloud and local progress wins; when local is ahead it is resubmitted to
 		// the leaderboard so the remote copy catches up.
