@@ -257,9 +257,7 @@ public class GUIManager: MonoBehaviour {
 		foreach(dfControl hiddenControl in hiddenControlsOnWeb)
 			hiddenControl.Hide();
 
-		List<dfButton> visibleSidePanelButtons;
-		
-		visibleSidePanelButtons = new List<dfButton>();
+		List<dfButton> visibleSidePanelButtons = new List<dfButton>();
 		foreach(dfButton button in mainMenuScreenSidePanelButtons) {
 			if(button.IsVisible)
 				visibleSidePanelButtons.Add(button);
@@ -318,14 +316,14 @@ public class GUIManager: MonoBehaviour {
         // All five octagons share one holder, so they spin and tilt together. Sorting orders layer
         // the ghosts behind black, then blue, then red on top. Only black starts visible.
         blackOctagon = ((GameObject)Instantiate(radialOctagonPrefab)).GetComponent<RadialSprite>();
-        blackOctagon.RadialSpriteColor = (Color)new Color32(0, 0, 0, 255);
+        blackOctagon.RadialSpriteColor = new Color32(0, 0, 0, 255);
         blackOctagon.transform.parent = octagonHolder.transform;
         blackOctagon.transform.localPosition = new Vector3(0, 0, 0);
         blackOctagon.renderer.sortingLayerName = "GUI";
         blackOctagon.renderer.sortingOrder = 2;
 
         blackGhostOctagon1 = ((GameObject)Instantiate(radialOctagonPrefab)).GetComponent<RadialSprite>();
-        blackGhostOctagon1.RadialSpriteColor = (Color)new Color32(123, 123, 123, 255);
+        blackGhostOctagon1.RadialSpriteColor = new Color32(123, 123, 123, 255);
         blackGhostOctagon1.transform.parent = octagonHolder.transform;
         blackGhostOctagon1.transform.localPosition = new Vector3(0, 0, 0);
         blackGhostOctagon1.renderer.sortingLayerName = "GUI";
@@ -333,7 +331,7 @@ public class GUIManager: MonoBehaviour {
         blackGhostOctagon1.renderer.enabled = false;
 
         blackGhostOctagon2 = ((GameObject)Instantiate(radialOctagonPrefab)).GetComponent<RadialSprite>();
-        blackGhostOctagon2.RadialSpriteColor = (Color)new Color32(176, 176, 176, 255);
+        blackGhostOctagon2.RadialSpriteColor = new Color32(176, 176, 176, 255);
         blackGhostOctagon2.transform.parent = octagonHolder.transform;
         blackGhostOctagon2.transform.localPosition = new Vector3(0, 0, 0);
         blackGhostOctagon2.renderer.sortingLayerName = "GUI";
@@ -341,7 +339,7 @@ public class GUIManager: MonoBehaviour {
         blackGhostOctagon2.renderer.enabled = false;
 
         blueOctagon = ((GameObject)Instantiate(radialOctagonPrefab)).GetComponent<RadialSprite>();
-        blueOctagon.RadialSpriteColor = (Color)new Color32(19, 156, 207, 255);
+        blueOctagon.RadialSpriteColor = new Color32(19, 156, 207, 255);
         blueOctagon.transform.parent = octagonHolder.transform;
         blueOctagon.transform.localPosition = new Vector3(0, 0, 0);
         blueOctagon.renderer.sortingLayerName = "GUI";
@@ -349,7 +347,7 @@ public class GUIManager: MonoBehaviour {
         blueOctagon.renderer.enabled = false;
 
         redOctagon = ((GameObject)Instantiate(radialOctagonPrefab)).GetComponent<RadialSprite>();
-        redOctagon.RadialSpriteColor = (Color)new Color32(251, 0, 37, 255);
+        redOctagon.RadialSpriteColor = new Color32(251, 0, 37, 255);
         redOctagon.transform.parent = octagonHolder.transform;
         redOctagon.transform.localPosition = new Vector3(0, 0, 0);
         redOctagon.renderer.sortingLayerName = "GUI";
@@ -408,7 +406,7 @@ public class GUIManager: MonoBehaviour {
 
         // This advances only while the app runs. Offline time is already counted in Awake from the
         // stored timestamp.
-        timeSinceLastLevelCut += Time.deltaTime * 1;
+        timeSinceLastLevelCut += Time.deltaTime;
 
         // The cut fires only outside gameplay and pause, so progress is never removed mid-run. It
         // is applied once for every whole day that has passed.
@@ -584,8 +582,7 @@ public class GUIManager: MonoBehaviour {
             // Tilt also pushes the holder up to 0.7 units further away.
             dir.x *= -1;
             dir.y *= -1;
-            Quaternion q = Quaternion.LookRotation(dir, new Vector3(0, 1, 0));
-            octagonHolder.transform.localRotation = q;
+            octagonHolder.transform.localRotation = Quaternion.LookRotation(dir, new Vector3(0, 1, 0));
 
             float octagonHolderZdist = 2 + gyroController.tiltFactor * 0.7f;
             octagonHolder.transform.localPosition = new Vector3(0, 0, octagonHolderZdist);
@@ -729,8 +726,8 @@ public class GUIManager: MonoBehaviour {
 
         octagonLogo.IsVisible = (currentScreen == mainMenuScreen);
 
-        startGameScreenMiniOctagons.SetActive((currentScreen == mainMenuScreen));
-        creditsScreenMiniOctagons.SetActive((currentScreen == creditsScreen));
+        startGameScreenMiniOctagons.SetActive(currentScreen == mainMenuScreen);
+        creditsScreenMiniOctagons.SetActive(currentScreen == creditsScreen);
 
         premiumCorner.IsVisible = (!octagonManager.IsPremium() && (currentScreen == mainMenuScreen || currentScreen == startGameScreen || currentScreen == finishScreen || currentScreen == gameOverScreen));
 	}
@@ -816,7 +813,7 @@ public class GUIManager: MonoBehaviour {
         timeToWarningCut -= hourCnt * 3600;
 		int minCnt = (int) (timeToWarningCut / 60);
         timeToWarningCut -= minCnt * 60;
-        mainMenuScreenWarningTimeLabel.Text = "" + hourCnt.ToString("00") + ":" + minCnt.ToString("00");
+        mainMenuScreenWarningTimeLabel.Text = hourCnt.ToString("00") + ":" + minCnt.ToString("00");
 
 		// Hidden while nothing is finished yet (index -1), because there is no progress to lose.
 		// Also hidden for premium players.
@@ -1217,7 +1214,7 @@ public class GUIManager: MonoBehaviour {
 				
 		// If the current index did not move past the one just played, this was a replay, so it is
 		// labelled practice.
-		bool freshLevelFinished = !(octagonManager.GetCurrentLevelIndex() == octagonManager.GetLastPlayedLevelIndex());
+		bool freshLevelFinished = octagonManager.GetCurrentLevelIndex() != octagonManager.GetLastPlayedLevelIndex();
 		
 		finishScreenHeaderLabel.Text = (freshLevelFinished ? string.Empty : "PRACTICE ") + "LEVEL <b><span style=\"color: #FB0025\">" + (octagonManager.GetLastPlayedLevelIndex() + 1) + "</span></b>";
         
