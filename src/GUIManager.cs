@@ -129,7 +129,7 @@ public class GUIManager: MonoBehaviour {
 	
 	private float lastElapsedTime;
 	
-	private bool everyplayReadForRecording;
+	private bool everyplayReadyForRecording;
 	
 	private int controlsChangedAlertViewShowCount;
 	
@@ -205,7 +205,7 @@ public class GUIManager: MonoBehaviour {
             PlayerPrefs.SetFloat("lastLevelCutTime", elapsedTimeSinceLevelCutDate);
         }
 
-        everyplayReadForRecording = false;
+        everyplayReadyForRecording = false;
     }
     
 	void Start() {
@@ -567,14 +567,14 @@ public class GUIManager: MonoBehaviour {
             // down from 360. Both ghosts trail the main one in 8.5-degree steps.
             float tmpOctagonAngle = Time.timeSinceLevelLoad * 0.76f;
             tmpOctagonAngle = (1 - (tmpOctagonAngle - Mathf.Floor(tmpOctagonAngle))) * 360;
-            Vector3 octagonAngle = new Vector3(tmpOctagonAngle, 0, 0);
-            blackOctagon.transform.localEulerAngles = octagonAngle;
-            blueOctagon.transform.localEulerAngles = octagonAngle;
-            redOctagon.transform.localEulerAngles = octagonAngle;
-            octagonAngle.x += 8.5f;
-            blackGhostOctagon1.transform.localEulerAngles = octagonAngle;
-            octagonAngle.x += 8.5f;
-            blackGhostOctagon2.transform.localEulerAngles = octagonAngle;
+            Vector3 angles = new Vector3(tmpOctagonAngle, 0, 0);
+            blackOctagon.transform.localEulerAngles = angles;
+            blueOctagon.transform.localEulerAngles = angles;
+            redOctagon.transform.localEulerAngles = angles;
+            angles.x += 8.5f;
+            blackGhostOctagon1.transform.localEulerAngles = angles;
+            angles.x += 8.5f;
+            blackGhostOctagon2.transform.localEulerAngles = angles;
 
             // tilt octagons
             Vector3 dir = gyroController.cameraForwardDir;
@@ -995,7 +995,7 @@ public class GUIManager: MonoBehaviour {
 		if(!Everyplay.IsSupported())
 			return;
 
-		if(!everyplayReadForRecording) {
+		if(!everyplayReadyForRecording) {
 			ShowEveryplay();
 			return;
 		}
@@ -1055,7 +1055,7 @@ public class GUIManager: MonoBehaviour {
 		gyroController.EnableRotation = false;
 		ShowControlsHelpIfNeeded();
 
-		if(everyplayReadForRecording) {
+		if(everyplayReadyForRecording) {
 			Everyplay.StartRecording();
 		}
 	}
@@ -1086,7 +1086,7 @@ public class GUIManager: MonoBehaviour {
 		gyroController.EnableRotation = false;
 		ShowControlsHelpIfNeeded();
 		
-		if(everyplayReadForRecording) {
+		if(everyplayReadyForRecording) {
 			Everyplay.StartRecording();
 		}
 	}
@@ -1108,7 +1108,7 @@ public class GUIManager: MonoBehaviour {
 		gyroController.EnableRotation = false;
 		ShowControlsHelpIfNeeded();
 		
-		if(everyplayReadForRecording) {
+		if(everyplayReadyForRecording) {
 			Everyplay.StartRecording();
 		}
 	}
